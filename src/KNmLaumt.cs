@@ -82,7 +82,9 @@ namespace KNmLaumtBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // A new channel replaces the old one, which is not closed here.
+            // A new channel replaces the old one, which is aborted first.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmLaumtWCF>(valueA, valueB).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -373,13 +375,13 @@ namespace KNmLaumtBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {

@@ -57,6 +57,9 @@ namespace KNmLaumtBD.Tests
             Assert.Equal("Login refused: no user was given", error);
             Assert.Equal(0, laumt.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
             Assert.Equal(new object[] { "ana" }, dataOut);
+
+            RestartServer();
+            Assert.Equal(1, laumt.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
         }
 
         [Fact]
