@@ -18,7 +18,7 @@ namespace KNmLaumtBD
     [ComVisible(true)]
     public interface IAppServerBridge
     {        
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string address, string serviceName);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -54,8 +54,8 @@ namespace KNmLaumtBD
         /// The endpoint arguments are kept so InicializaServer can rebuild the channel with the
         /// same values after a failure.
         /// </summary>
-        String g_valueA;
-        String g_valueB;
+        String g_address;
+        String g_serviceName;
         public KNmLaumt()
         {
 
@@ -65,12 +65,12 @@ namespace KNmLaumtBD
 
         /// <summary>
         /// This rebuilds the channel and replays the last login. It needs an earlier Set_Appserver
-        /// and ProgramLogin, because it reuses g_valueA, g_valueB and g_data_in. A result of 1 from
-        /// the login counts as failure, and its error text becomes the COMException message.
+        /// and ProgramLogin, because it reuses g_address, g_serviceName and g_data_in. A result of 1
+        /// from the login counts as failure, and its error text becomes the COMException message.
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_serviceName);
 
             // The login output is written into the g_ fields, so a reconnect overwrites the output
             // of the earlier login.
@@ -78,14 +78,14 @@ namespace KNmLaumtBD
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String address, String serviceName)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_address = address;
+            g_serviceName = serviceName;
             // A new channel replaces the old one, which is aborted first.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmLaumtWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmLaumtWCF>(address, serviceName).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {

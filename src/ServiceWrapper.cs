@@ -9,16 +9,16 @@ using System.Xml;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the WCF client channel for contract T on net.tcp://valueA/valueB, where valueA is the
-    /// application server's host:port and valueB the service's name.
+    /// Builds the WCF client channel for contract T on net.tcp://address/serviceName, where address
+    /// is the application server's host:port.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string address, string serviceName)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(CreateBinding(), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            ChannelFactory<T> factory = new ChannelFactory<T>(CreateBinding(), new EndpointAddress("net.tcp://" + address + "/" + serviceName));
             KnownTypesSerializerBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
