@@ -153,8 +153,7 @@ namespace KNmLaumtBD
 
             object[] p;
 
-            // The DBNull test can never be true here, because an object[] is never DBNull.
-            if (Params is Object[] && !(Params is DBNull))
+            if (Params is Object[])
                 p = (Object[])Params;
             else
             {
@@ -362,7 +361,7 @@ namespace KNmLaumtBD
                 g_data_in = p_data_in;
                 Object[] p_dataOUT;
                 Object[] data = (Object[])p_data_in;
-                int err = com.ProgramLogin((Object[])data, out p_dataOUT, out p_txtError);
+                int err = com.ProgramLogin(data, out p_dataOUT, out p_txtError);
                 p_data_out = p_dataOUT;
                 return err;
             }
@@ -409,7 +408,7 @@ namespace KNmLaumtBD
             try
             {
                 Object[] p_dataOUT;
-                int err = com.Generic((Object[])data, out p_dataOUT);
+                int err = com.Generic(data, out p_dataOUT);
                 pDataOUT = p_dataOUT;
                 return err;
             }
@@ -519,8 +518,7 @@ namespace KNmLaumtBD
             try
             {
                 Object[] data = (Object[])pDataIN;                
-                int err = com.GenerarRMT(data);                
-                return err;
+                return com.GenerarRMT(data);
             }
             catch (FaultException e)
             {
